@@ -16,12 +16,12 @@ internal class DatabaseCreator {
 		private static void AddFileSecurity(string fileName, string account,
        FileSystemRights rights, AccessControlType controlType)
 {
-    FileSecurity fSecurity = File.GetAccessControl(fileName);
+    FileSecurity fSecurity = new FileInfo(fileName).GetAccessControl();
 
     fSecurity.AddAccessRule(new FileSystemAccessRule(account,
     rights, controlType));
 
-    File.SetAccessControl(fileName, fSecurity);
+    new FileInfo(fileName).SetAccessControl(fSecurity);
 }
 
     /// <summary>
