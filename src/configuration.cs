@@ -136,6 +136,8 @@ namespace _evvivel {
 					   string server=row["server"].ToString();
 					   
 					   outputLog.Add(new EmailLogger(server,to));
+				   }else if(type=="eventlog"){
+					   outputLog.Add(new EventLogger());
 				   }else
                    {
                      outputLog.Add(new NULLLogger());

@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using _evvivel;
 using Xunit;
 
@@ -89,5 +93,77 @@ public class JobsTests : IDisposable {
         write("deep/skipped/d.txt", "d");
         Assert.Equal(new[] { path("deep/c.txt") + " added", path("flat/a.txt") + " added" },
             check(folder("flat", "false") + folder("deep", "true", "deep/skip.txt", "deep/skipped")));
+    }
+
+    [Fact]
+    public void SyslogGetsOneDatagramPerReport() {
+        using UdpClient server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        server.Client.ReceiveTimeout = 5000;
+        string output = "<output type=\"syslog\" host=\"localhost\" port=\"" + ((IPEndPoint)server.Client.LocalEndPoint).Port + "\"/>";
+        IPEndPoint from = null;
+        write("data/a.txt", "a");
+        run(output, folder("data"));
+        Assert.Equal("<46>" + path("data/a.txt") + " added", Encoding.ASCII.GetString(server.Receive(ref from)));
+        write("data/a.txt", "changed");
+        run(output, folder("data"));
+        Assert.Equal("<44>" + path("data/a.txt") + " changed", Encoding.ASCII.GetString(server.Receive(ref from)));
+        Assert.Equal(0, server.Available);
+    }
+
+    [Fact]
+    public void EmailListsTheReportsToTheConfiguredAddress() {
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 25);
+        listener.Start();
+        Task<string> received = Task.Run(() => {
+            using TcpClient client = listener.AcceptTcpClient();
+            StreamReader reader = new StreamReader(client.GetStream());
+            StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
+            StringBuilder text = new StringBuilder();
+            bool data = false;
+            writer.WriteLine("220 localhost");
+            for (string line = reader.ReadLine(); line != null && !(data && line == "."); line = reader.ReadLine()) {
+                text.AppendLine(line);
+                if (line == "DATA") writer.WriteLine("354 go on");
+                else if (!data) writer.WriteLine("250 OK");
+                data = data || line == "DATA";
+            }
+            writer.WriteLine("250 OK");
+            return text.ToString();
+        });
+        write("data/a.txt", "a");
+        run("<output type=\"email\" to=\"admin@localhost\" server=\"127.0.0.1\"/>", folder("data") + folder("gone"));
+        listener.Stop();
+        // The body comes quoted-printable: soft line breaks and line ends encoded.
+        string mail = received.Result.Replace("=\n", "").Replace("=0A", "\n");
+        Assert.Contains("MAIL FROM:<FileIntegrityChecker@localhost>", mail);
+        Assert.Contains("RCPT TO:<admin@localhost>", mail);
+        Assert.Contains(path("data/a.txt") + " added\n" + path("gone") + " directory not found", mail);
+    }
+
+    [Fact]
+    public void EventLogHoldsTheReportsWithTheirTypes() {
+        write("data/a.txt", "a");
+        write("data/b.txt", "b");
+        run("<output type=\"eventlog\"/>", folder("data") + folder("gone"));
+        write("data/a.txt", "changed");
+        File.Delete(path("data/b.txt"));
+        run("<output type=\"eventlog\"/>", folder("data"));
+        string[] entries = File.ReadAllLines(Path.Combine(Path.GetTempPath(), "eventlog", "Application.log"))
+            .Where(line => line.Contains(dir)).Select(line => line.Substring(line.IndexOf('\t') + 1)).OrderBy(line => line).ToArray();
+        Assert.Equal(new[] {
+            "Error\tFileIntegrityChecker\t" + path("gone") + " directory not found",
+            "Information\tFileIntegrityChecker\t" + path("data/a.txt") + " added",
+            "Information\tFileIntegrityChecker\t" + path("data/b.txt") + " added",
+            "Warning\tFileIntegrityChecker\t" + path("data/a.txt") + " changed",
+            "Warning\tFileIntegrityChecker\t" + path("data/b.txt") + " removed" }, entries);
+    }
+
+    [Fact]
+    public void ConfigurationMistakes() {
+        write("data/a.txt", "a");
+        run("<output type=\"printer\"/>" + logfile, folder("data"));
+        Assert.Equal(new[] { path("data/a.txt") + " added" }, File.ReadAllLines(path("check.log")));
+        Assert.Throws<FormatException>(() => run("<output type=\"syslog\" host=\"localhost\" port=\"five\"/>", folder("data")));
+        Assert.Throws<FormatException>(() => run(logfile, folder("data", "yes")));
     }
 }
