@@ -98,12 +98,14 @@ class NULLLogger: ILoggerInterface {
     int count=0;
 
     /// <summary>
-    /// Binds to the first address the local host name resolves to, with port 0 so the system picks
-    /// the port. Connect only sets the default UDP target; nothing is sent yet.
+    /// Binds to the first address the local host name resolves to in the syslog host's address family,
+    /// or to that family's any-address if it has none, with port 0 so the system picks the port.
+    /// Connect only sets the default UDP target; nothing is sent yet.
     /// </summary>
     public SysLogger(string host,int port){
         ipHostInfo = Dns.GetHostEntry( Dns.GetHostName() );
-        ipAddress  = ipHostInfo.AddressList[0];
+        AddressFamily family = Dns.GetHostAddresses(host)[0].AddressFamily;
+        ipAddress  = Array.Find(ipHostInfo.AddressList, a => a.AddressFamily == family) ?? (family == AddressFamily.InterNetworkV6 ? IPAddress.IPv6Any : IPAddress.Any);
         ipLocalEndPoint = new IPEndPoint( ipAddress,0);
 
         helper=new Helper(ipLocalEndPoint);

@@ -108,6 +108,12 @@ public class JobsTests : IDisposable {
         run(output, folder("data"));
         Assert.Equal("<44>" + path("data/a.txt") + " changed", Encoding.ASCII.GetString(server.Receive(ref from)));
         Assert.Equal(0, server.Available);
+        // A syslog host of the other address family than the local host name's first address.
+        using UdpClient server6 = new UdpClient(new IPEndPoint(IPAddress.IPv6Loopback, 0));
+        server6.Client.ReceiveTimeout = 5000;
+        write("data/b.txt", "b");
+        run("<output type=\"syslog\" host=\"::1\" port=\"" + ((IPEndPoint)server6.Client.LocalEndPoint).Port + "\"/>", folder("data"));
+        Assert.Equal("<46>" + path("data/b.txt") + " added", Encoding.ASCII.GetString(server6.Receive(ref from)));
     }
 
     [Fact]
